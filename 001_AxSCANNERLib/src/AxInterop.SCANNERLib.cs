@@ -146,10 +146,11 @@ namespace AxSCANNERLib {
         }
         
         internal void RaiseOnBarcodeArrive(object sender, System.EventArgs e) {
-            // The null check skips raising when nobody has subscribed; the field is read twice, so
-            // a concurrent last unsubscribe between check and call could still race.
-            if ((this.eventBarcodeArrive != null)) {
-                this.eventBarcodeArrive(sender, e);
+            // The null check skips raising when nobody has subscribed; the field is read once, so
+            // a concurrent last unsubscribe between check and call can't null it.
+            System.EventHandler handler = this.eventBarcodeArrive;
+            if ((handler != null)) {
+                handler(sender, e);
             }
         }
     }

@@ -113,6 +113,36 @@ namespace SCANNERLib
 			if (finalize != null) finalize.Invoke(this, null);
 			System.GC.SuppressFinalize(this); 
 		}
+
+		~_DScannerEvents_EventProvider()
+		{
+			// Unadvises every sink still advised and releases the connection point, as the last
+			// remove does. An exception here would end the process, so it is dropped.
+			try
+			{
+				lock(this)
+				{
+					if (m_ConnectionPoint == null) return;
+					foreach (_DScannerEvents_SinkHelper helper in m_aEventSinkHelpers)
+					{
+						m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+					}
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+					m_ConnectionPoint = null;
+					m_aEventSinkHelpers = null;
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+	}
+
+	[ComEventInterface(typeof(_DScannerEvents), typeof(_DScannerEvents_EventProvider))]
+	[ComVisible(false)]
+	public interface _DScannerEvents_Event
+	{
+		event _DScannerEvents_BarcodeArriveEventHandler BarcodeArrive;
 	}
 
 	[ComImport]
@@ -159,6 +189,13 @@ namespace SCANNERLib
 		void BarcodeArrive();
 	}
 
+	[ComImport]
+	[Guid("3B8BE33F-4925-46E4-AF21-1592DB4CAB28")]
+	[CoClass(typeof(ScannerClass))]
+	public interface Scanner : _DScanner, _DScannerEvents_Event
+	{
+	}
+
 	/// <summary>
 	/// The source interface is given by name for COM event wiring. The doubled null terminates the
 	/// list.
@@ -191,5 +228,6 @@ namespace SCANNERLib
 		[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
 		[DispId(7)]
 		public virtual extern void SetAttribute([MarshalAs(UnmanagedType.BStr)] string strPath, [MarshalAs(UnmanagedType.BStr)] string strKey, [MarshalAs(UnmanagedType.BStr)] string strAttribute, [MarshalAs(UnmanagedType.BStr)] string strValue);
+		public virtual extern event _DScannerEvents_BarcodeArriveEventHandler BarcodeArrive;
 	}
 }
