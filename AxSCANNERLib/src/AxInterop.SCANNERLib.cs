@@ -64,8 +64,7 @@ namespace AxSCANNERLib {
             if ((this.ocx == null)) {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("GetItemLength", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int returnValue = this.ocx.GetItemLength(iItemIndex);
-            return returnValue;
+            return this.ocx.GetItemLength(iItemIndex);
         }
         
         /// <summary>
@@ -76,16 +75,14 @@ namespace AxSCANNERLib {
             if ((this.ocx == null)) {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("GetItemContent", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string returnValue = this.ocx.GetItemContent(iItemIndex, iItemLength);
-            return returnValue;
+            return this.ocx.GetItemContent(iItemIndex, iItemLength);
         }
         
         public virtual int GetErrorCode() {
             if ((this.ocx == null)) {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("GetErrorCode", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int returnValue = this.ocx.GetErrorCode();
-            return returnValue;
+            return this.ocx.GetErrorCode();
         }
         
         /// <summary>
@@ -96,16 +93,14 @@ namespace AxSCANNERLib {
             if ((this.ocx == null)) {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("Open", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            bool returnValue = this.ocx.Open(iPortNumber);
-            return returnValue;
+            return this.ocx.Open(iPortNumber);
         }
         
         public virtual short GetPortNumber() {
             if ((this.ocx == null)) {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("GetPortNumber", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            short returnValue = this.ocx.GetPortNumber();
-            return returnValue;
+            return this.ocx.GetPortNumber();
         }
         
         public virtual void SetAttribute(string strPath, string strKey, string strAttribute, string strValue) {
@@ -169,10 +164,9 @@ namespace AxSCANNERLib {
         
         public virtual void BarcodeArrive() {
             // The control's event carries no data, so handlers get empty EventArgs.
-            System.EventArgs e = new System.EventArgs();
             // The host, not the multicaster, is passed as sender, so handlers see the form's
             // control.
-            this.parent.RaiseOnBarcodeArrive(this.parent, e);
+            this.parent.RaiseOnBarcodeArrive(this.parent, new System.EventArgs());
         }
     }
 }
