@@ -25,29 +25,29 @@ namespace AxSCANNERLib {
         public event System.EventHandler BarcodeArrive {
             add {
                 System.EventHandler handler;
-                System.EventHandler handler2;
+                System.EventHandler expected;
                 handler = eventBarcodeArrive;
                 do {
-                    handler2 = handler;
-                    System.EventHandler value2 = ((System.EventHandler)(System.Delegate.Combine(handler2, value)));
+                    expected = handler;
+                    System.EventHandler combined = ((System.EventHandler)(System.Delegate.Combine(expected, value)));
                     // Lock-free add: retry until no other thread replaced the delegate between the
                     // read and the swap, so concurrent subscriptions are never lost.
-                    handler = System.Threading.Interlocked.CompareExchange(ref eventBarcodeArrive, value2, handler2);
+                    handler = System.Threading.Interlocked.CompareExchange(ref eventBarcodeArrive, combined, expected);
                 }
-                while ((handler != handler2));
+                while ((handler != expected));
             }
             remove {
                 System.EventHandler handler;
-                System.EventHandler handler2;
+                System.EventHandler expected;
                 handler = eventBarcodeArrive;
                 do {
-                    handler2 = handler;
-                    System.EventHandler value2 = ((System.EventHandler)(System.Delegate.Remove(handler2, value)));
+                    expected = handler;
+                    System.EventHandler remaining = ((System.EventHandler)(System.Delegate.Remove(expected, value)));
                     // Same compare-and-swap loop as add; removing a handler that was never added
                     // leaves the list unchanged.
-                    handler = System.Threading.Interlocked.CompareExchange(ref eventBarcodeArrive, value2, handler2);
+                    handler = System.Threading.Interlocked.CompareExchange(ref eventBarcodeArrive, remaining, expected);
                 }
-                while ((handler != handler2));
+                while ((handler != expected));
             }
         }
         
