@@ -40,10 +40,8 @@ namespace SCANNERLib
 
 		private void Init()
 		{
-			System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp = null;
-			Guid g = new Guid(new byte[] { 117, 199, 185, 54, 232, 241, 236, 67, 137, 49, 122, 168, 83, 9, 241, 108 });
-			m_ConnectionPointContainer.FindConnectionPoint(ref g, out tmp);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)tmp;
+			Guid iid = typeof(_DScannerEvents).GUID;
+			m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
